@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Ralvirix.Bootstrapper;
+
+public partial class App : Application
+{
+}

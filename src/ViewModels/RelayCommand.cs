@@ -1,0 +1,32 @@
+using System;
+using System.Windows.Input;
+
+namespace Ralvirix.Bootstrapper.ViewModels;
+
+public class RelayCommand : ICommand
+{
+    private readonly Action<object?> _execute;
+    private readonly Predicate<object?>? _canExecute;
+
+    public RelayCommand(Action<object?> execute, Predicate<object?>? canExecute = null)
+    {
+        _execute = execute;
+        _canExecute = canExecute;
+    }
+
+    public bool CanExecute(object? parameter)
+    {
+        return _canExecute == null || _canExecute(parameter);
+    }
+
+    public void Execute(object? parameter)
+    {
+        _execute(parameter);
+    }
+
+    /// <summary>
+    /// Nothing here raises this event, so a bound button reads CanExecute only when the command is
+    /// attached.
+    /// </summary>
+    public event EventHandler? CanExecuteChanged;
+}
