@@ -25,8 +25,12 @@ public class RelayCommand : ICommand
     }
 
     /// <summary>
-    /// Nothing here raises this event, so a bound button reads CanExecute only when the command is
-    /// attached.
+    /// Raised through CommandManager.RequerySuggested, so a bound button reads CanExecute again
+    /// whenever WPF suggests a requery.
     /// </summary>
-    public event EventHandler? CanExecuteChanged;
+    public event EventHandler? CanExecuteChanged
+    {
+        add => CommandManager.RequerySuggested += value;
+        remove => CommandManager.RequerySuggested -= value;
+    }
 }
