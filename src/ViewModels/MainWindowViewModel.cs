@@ -85,10 +85,10 @@ public class MainWindowViewModel : INotifyPropertyChanged
             StatusText = "Status: Loading installer manifest...";
             Log("Loading installer manifest...");
 
-            var service = new ManifestService();
+            var manifestService = new ManifestService();
             // The manifest is read again instead of reusing the displayed fields, so the install
             // uses the file as it is when the button is clicked.
-            var manifest = service.LoadManifest();
+            var manifest = manifestService.LoadManifest();
 
             Log($"Product: {manifest.ProductName}");
             Log($"Version: {manifest.ProductVersion}");
